@@ -69,7 +69,8 @@ namespace Phone
 
         private static string Draw()
         {
-            string text = "== " + Shown().GetType().Name + ": " + Shown().Title + "\n";
+            Page page = Shown();
+            string text = "== " + page.GetType().Name + ": " + page.Title + "\n";
             int entries = 0;
             foreach (View view in Views())
             {
