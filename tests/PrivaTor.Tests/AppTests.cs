@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -55,14 +56,19 @@ namespace PrivaTor.Tests
             return (T)Application.Current.MainPage;
         }
 
+        private static IList<View> Views(ContentPage page)
+        {
+            return ((StackLayout)page.Content).Children;
+        }
+
         private static Entry[] Entries(ContentPage page)
         {
-            return ((StackLayout)page.Content).Children.OfType<Entry>().ToArray();
+            return Views(page).OfType<Entry>().ToArray();
         }
 
         private static string[] Texts(ContentPage page)
         {
-            return ((StackLayout)page.Content).Children.OfType<Label>().Select(label => label.Text).ToArray();
+            return Views(page).OfType<Label>().Select(label => label.Text).ToArray();
         }
 
         // Waits until the page's last view is this button: each of the app's pages adds it last.
@@ -74,7 +80,7 @@ namespace PrivaTor.Tests
 
         private static void Tap(ContentPage page, string text)
         {
-            ((StackLayout)page.Content).Children.OfType<Button>().Single(button => button.Text == text).SendClicked();
+            Views(page).OfType<Button>().Single(button => button.Text == text).SendClicked();
         }
 
         private void WriteLists(string json)
