@@ -158,14 +158,19 @@ namespace PrivaTor.Tests
         }
 
         [Fact]
-        public void RefreshAsksAgainAfterAnAnswerTooShortToUse()
+        public void RefreshAsksAgainAfterNoAnswerOrOneTooShortToUse()
         {
             server.MarkPaid("alice");
             SaveLogin("alice|secret1");
+            var desk = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:1");
             new App();
             var display = WaitForPage<App.DisplayPage>();
             WaitForButton(display, "Refresh");
-            WaitFor(() => alerts.ToString().Contains("Network Error: Unable To connect to Server [OK]"));
+            Assert.Equal(new[] { "Hot Stocks" }, Texts(display));
+            HttpClient.DefaultProxy = desk;
+            Tap(display, "Refresh");
+            WaitFor(() => alerts.ToString().Split("Network Error: Unable To connect to Server [OK]").Length == 3);
             Assert.Equal(new[] { "Hot Stocks" }, Texts(display));
             WriteLists("[{\"List\":\"Breakouts\",\"Date\":\"20261211\",\"Comment\":\"ACME up\"}]");
             Tap(display, "Refresh");

@@ -73,7 +73,14 @@ namespace PrivaTor
                     var hardwareid = CrossDeviceInfo.Current.Id;
                     var platform = CrossDeviceInfo.Current.Platform;
                     HttpClient hwc = new HttpClient();
-                    string jsondata = await hwc.GetStringAsync(String.Format("http://www.stockdesk.example/members/icapp.php?UserID={0}&Password={1}&app=icimsg&uid={2}|{3}", Uri.EscapeDataString(userid), Uri.EscapeDataString(pass), platform, hardwareid));
+                    string jsondata = "";
+                    try
+                    {
+                        jsondata = await hwc.GetStringAsync(String.Format("http://www.stockdesk.example/members/icapp.php?UserID={0}&Password={1}&app=icimsg&uid={2}|{3}", Uri.EscapeDataString(userid), Uri.EscapeDataString(pass), platform, hardwareid));
+                    }
+                    catch (Exception)
+                    {
+                    }
                     string response = jsondata;
 
                     if (response == "Invalid User")
