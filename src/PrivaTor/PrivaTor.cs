@@ -104,7 +104,7 @@ namespace PrivaTor
                         {
                             Padding = new Thickness(10, 10)
                         };
-                        var comments = new Label
+                        var title = new Label
                         {
                             Text = "Hot Stocks",
                             BackgroundColor = Color.Black,
@@ -128,19 +128,19 @@ namespace PrivaTor
                             TextColor = Color.Black
                         };
                         refresh.Clicked += refreshclicked;
-                        ((StackLayout)Content).Children.Add(comments);
+                        ((StackLayout)Content).Children.Add(title);
                         ((StackLayout)Content).Children.Add(refresh);
                         BackgroundImage = "stockgraph.jpg";
                         await DisplayAlert("Network Error", "Unable To connect to Server", "OK");
                     }
                     else
                     {
-                        List<WebData> rooms = JsonConvert.DeserializeObject<List<WebData>>(response);
+                        List<WebData> lists = JsonConvert.DeserializeObject<List<WebData>>(response);
                         Content = new StackLayout
                         {
                             Padding = new Thickness(10, 10)
                         };
-                        foreach (var wd in rooms)
+                        foreach (var wd in lists)
                         {
                             String datetime = wd.Date.Substring(6, 2) + "/" + wd.Date.Substring(4, 2) + "/" + wd.Date.Substring(0, 4);
                             String comment = wd.Comment.Replace("|", "\n");
@@ -190,7 +190,7 @@ namespace PrivaTor
                             ((StackLayout)Content).Children.Add(comments);
 
                         }
-                        var clearbtn = new Button
+                        var settings = new Button
                         {
                             Text = "Settings",
                             BorderWidth = 2,
@@ -201,8 +201,8 @@ namespace PrivaTor
                             BackgroundColor = Color.Silver,
                             TextColor = Color.Black
                         };
-                        clearbtn.Clicked += setclicked;
-                        ((StackLayout)Content).Children.Add(clearbtn);
+                        settings.Clicked += setclicked;
+                        ((StackLayout)Content).Children.Add(settings);
                         BackgroundImage = "stockgraph.jpg";
                     }
 
